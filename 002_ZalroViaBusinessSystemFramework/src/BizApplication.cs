@@ -1,0 +1,250 @@
+using System;
+using System.Configuration;
+
+namespace ZalroVia.Business.SystemFramework
+{
+	/// <summary>
+	/// 应用程序产品
+	/// </summary>
+	[Serializable()]
+	public class BizApplication:System.Configuration.ConfigurationElement
+	{
+		internal BizApplication()
+		{
+			Properties.Add(new System.Configuration.ConfigurationProperty("Name", typeof(string), ""));
+			Properties.Add(new System.Configuration.ConfigurationProperty("Title", typeof(string), ""));
+			Properties.Add(new System.Configuration.ConfigurationProperty("DefaultAccount", typeof(string), null));
+
+			Properties.Add(new System.Configuration.ConfigurationProperty("DefaultServer", typeof(Guid), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty("IsUseLoginName", typeof(bool), true));
+			Properties.Add(new System.Configuration.ConfigurationProperty("IsUseUserName", typeof(bool), false));
+			Properties.Add(new System.Configuration.ConfigurationProperty("SecurityLevel", typeof(string), "low"));
+
+			Properties.Add(new System.Configuration.ConfigurationProperty("RunAs", typeof(RunAs), RunAs.Single));
+
+
+			Properties.Add(new System.Configuration.ConfigurationProperty("AccountSetList", typeof(AccountSets), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty("Servers", typeof(ServerList), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty("IsService", typeof(bool), false));
+
+
+
+			Properties.Add(new System.Configuration.ConfigurationProperty("Type", typeof(string), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty("Parameters", typeof(System.Configuration.NameValueConfigurationCollection), null));
+		
+		}
+
+		internal BizApplication(string name, string title):this()
+		{
+			Name = name;
+			Title = title;
+		}
+		/// <summary>
+		/// 是否是服务
+		/// </summary>
+		public bool IsService
+		{
+			get
+			{
+				return (bool)base["IsService"];
+			}
+			set
+			{
+				base["IsService"] = value;
+			}
+		}
+		/// <summary>
+		/// 类型
+		/// </summary>
+		public string Type
+		{
+			get
+			{
+				return base["Type"] as string;
+			}
+			set
+			{
+				base["Type"] = value;
+			}
+		}
+		/// <summary>
+		/// 名称
+		/// </summary>
+		public string Name
+		{
+			get
+			{
+				return base["Name"] as string;
+			}
+			set
+			{
+				base["Name"] = value;
+			}
+		}
+		/// <summary>
+		/// 标题
+		/// </summary>
+		public string Title
+		{
+			get
+			{
+				return base["Title"] as string;
+			}
+			set
+			{
+				base["Title"] = value;
+			}
+		}
+		/// <summary>
+		/// 默认帐套ID
+		/// </summary>
+		public string DefaultAccount
+		{
+			get
+			{
+				return base["DefaultAccount"] as string;
+			}
+			set
+			{
+				base["DefaultAccount"] = value;
+			}
+		}
+		/// <summary>
+		/// 默认服务器ID
+		/// </summary>
+		public Guid DefaultServer
+		{
+			get
+			{
+				return (Guid)base["DefaultServer"];
+			}
+			set
+			{
+				base["DefaultServer"] = value;
+			}
+		}
+		/// <summary>
+		/// 是否使用帐套登陆名
+		/// </summary>
+		public bool IsUseLoginName
+		{
+			get
+			{
+				return (bool)base["IsUseLoginName"];
+			}
+			set
+			{
+				base["IsUseLoginName"] = value;
+			}
+		}
+		/// <summary>
+		/// 是否使用公共登陆名
+		/// </summary>
+		public bool IsUseUserName
+		{
+			get
+			{
+				return (bool)base["IsUseUserName"];
+			}
+			set
+			{
+				base["IsUseUserName"] = value;
+			}
+		}
+		/// <summary>
+		/// 安全级别
+		/// </summary>
+		public string SecurityLevel
+		{
+			get
+			{
+				return (string)base["SecurityLevel"];
+			}
+			set
+			{
+				base["SecurityLevel"] = value;
+			}
+		}
+		/// <summary>
+		/// 运行方式
+		/// </summary>
+		public RunAs RunAs
+		{
+			get
+			{
+				return (RunAs)base["RunAs"];
+			}
+			set
+			{
+				base["RunAs"] = value;
+			}
+		}
+		/// <summary>
+		/// 参数
+		/// </summary>
+		public System.Configuration.NameValueConfigurationCollection Parameters
+		{
+			get
+			{
+				return base["Parameters"] as System.Configuration.NameValueConfigurationCollection;
+			}
+			set
+			{
+				base["Parameters"] = value;
+			}
+		}
+		/// <summary>
+		/// 服务器列表
+		/// </summary>
+		public ServerList Servers
+		{
+			get
+			{
+				return base["Servers"] as ServerList;
+			}
+			set
+			{
+				base["Servers"] = value;
+			}
+		}
+		/// <summary>
+		/// 帐套列表
+		/// </summary>
+		public AccountSets AccountSetList
+		{
+			get
+			{
+				return base["AccountSetList"] as AccountSets;
+			}
+		}
+		
+		public static BizApplication Init(ApplicationInfo applicationInfo)
+		{
+			BizApplication app = BizApplicationSection.BizApplications[applicationInfo.Name];
+			if(app == null)
+			{
+				app = new BizApplication(applicationInfo.Name, applicationInfo.Title);				
+				BizApplicationSection.BizApplications.Add(app);
+				BizApplicationSectionGroup.Save();
+			}
+			_Current = app;
+			AppProfile profile = new AppProfile(applicationInfo, null);	
+			return app;
+		}
+		public static BizApplication Current
+		{
+			get
+			{
+				return _Current;
+			}
+		}
+		
+		public static void Save()
+		{
+			BizApplicationSectionGroup.Save();
+		}
+		
+		private static BizApplication _Current;
+		public RemotingClassCollection RemotingClassList = null;		
+	}
+}
