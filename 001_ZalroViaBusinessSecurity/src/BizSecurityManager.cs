@@ -1,6 +1,6 @@
 using System.Security.Principal;
 using ZalroVia.Business.SystemFramework;
-using ZalroVia.Business.Security.Data.DSSecurity;
+using static ZalroVia.Business.Security.Data.DSSecurity;
 namespace ZalroVia.Business.Security
 {
     /// <summary>

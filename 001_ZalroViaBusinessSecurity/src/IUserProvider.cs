@@ -1,5 +1,5 @@
 using System;
-using ZalroVia.Business.Security.Data.DSSecurity;
+using static ZalroVia.Business.Security.Data.DSSecurity;
 namespace ZalroVia.Business.Security
 {
     /// <summary>

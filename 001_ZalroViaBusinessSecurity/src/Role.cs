@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Configuration.Provider;
-using ZalroVia.Business.Security.Data.DSSecurity;
+using static ZalroVia.Business.Security.Data.DSSecurity;
 namespace ZalroVia.Business.Security
 {
     /// <summary>

@@ -10,7 +10,6 @@ using System.Configuration.Provider;
 
 using ZalroVia.Common.DataAccess.Sql;
 using ZalroVia.Business.Security.Data;
-using ZalroVia.Business.Security.Data.DSSecurityTableAdapters;
 
 #endregion
 

@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 
-using ZalroVia.Data;
 
 namespace ZalroVia.Business.SystemFramework
 {

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.Remoting;
 using System.Runtime.CompilerServices;
 using System.Web.Hosting;
-using ZalroVia.Business.ScmServices;
-using ZalroVia.Data;
 using ZalroVia.Utility;
 using ZalroVia.Utility.Remoting;
 

@@ -5,7 +5,6 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Services;
 using System.Runtime.Remoting.Proxies;
-using ZalroVia.Business.ScmServices;
 
 namespace ZalroVia.Business.SystemFramework
 {

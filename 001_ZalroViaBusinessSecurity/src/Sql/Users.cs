@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 
 using ZalroVia.Business.Security.Data;
-using ZalroVia.Business.Security.Data.DSSecurityTableAdapters;
 
 using ZalroVia.Common.DataAccess;
 using ZalroVia.Common.DataAccess.Sql;
