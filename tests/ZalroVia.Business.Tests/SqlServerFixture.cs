@@ -1,0 +1,67 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace ZalroVia.Business.Tests
+{
+	/// <summary>
+	/// Starts the SQL Server stand-in (stubs/SqlServer) on a free port of 127.0.0.1 with a new database,
+	/// once for the tests of the "SqlServer" collection, and stops it after them.
+	/// </summary>
+	public sealed class SqlServerFixture : IDisposable
+	{
+		private readonly Process process;
+		private readonly string dbFile = Path.Combine(Path.GetTempPath(), "zalrovia-tests-" + Guid.NewGuid() + ".db");
+		public readonly string ConnectionString;
+
+		public SqlServerFixture()
+		{
+			string testDir = Path.GetDirectoryName(new Uri(typeof(SqlServerFixture).Assembly.CodeBase).LocalPath);
+			string configuration = new DirectoryInfo(testDir).Parent.Name;
+			string root = testDir;
+			while (!File.Exists(Path.Combine(root, "ZalroVia.sln")))
+				root = Path.GetDirectoryName(root);
+			string stub = Path.Combine(root, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll");
+
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+
+			process = Process.Start(new ProcessStartInfo("dotnet", "\"" + stub + "\" " + port + " \"" + dbFile + "\"")
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true
+			});
+			process.StandardOutput.ReadLine();
+			ConnectionString = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Encrypt=false";
+		}
+
+		/// <summary>Empties every table, so that each test starts from an empty database.</summary>
+		public void Clear()
+		{
+			using (SqlConnection conn = new SqlConnection(ConnectionString))
+			{
+				conn.Open();
+				new SqlCommand("DELETE FROM SECRoleUserRelation; DELETE FROM SECPermissionRoleRelation; DELETE FROM SECUsers;"
+					+ " DELETE FROM SECRoles; DELETE FROM SECPermissions;", conn).ExecuteNonQuery();
+			}
+		}
+
+		public void Dispose()
+		{
+			process.Kill();
+			process.WaitForExit();
+			File.Delete(dbFile);
+		}
+	}
+
+	[CollectionDefinition("SqlServer")]
+	public class SqlServerCollection : ICollectionFixture<SqlServerFixture>
+	{
+	}
+}
