@@ -25,7 +25,7 @@ namespace ZalroVia.Business.SystemFramework
 			}
 		}
 
-		private BizApplicationSection()
+		public BizApplicationSection()
 		{
 			this.Properties.Add(new ConfigurationProperty(CONFIG_NAME, typeof(BizApplicationCollection),null,ConfigurationPropertyOptions.IsDefaultCollection));
 		}
