@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ZalroVia.Business.Security.Data;
 
 namespace ZalroVia.Business.Security
 {
@@ -15,18 +16,20 @@ namespace ZalroVia.Business.Security
 		/// <summary>
 		/// Default constructor
 		/// </summary>
-		public Permission()
+		public Permission() : this(null)
 		{
 		}
 
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		/// <param name="connString">Connection string</param>
+		/// <param name="connString">Connection string; null takes the current account set's</param>
 		public Permission(string connString)
 		{
-			// Stored, but never read by any member of this class.
-			ConnString = connString;
+			if (connString == null)
+				ConnString = ZalroVia.Business.SystemFramework.AppProfile.CurrentAccSet.ConnectionString;
+			else
+				ConnString = connString;
 		}
 
 		/// <summary>
@@ -39,8 +42,15 @@ namespace ZalroVia.Business.Security
 		/// <returns>Permission set of the specific user</returns>
 		Dictionary<string, bool> IPermissionProvider.GetPermissions(string username)
 		{
-			// Always returns null; callers must handle null rather than an empty dictionary.
-			return null;
+			Dictionary<string, bool> permissions = new Dictionary<string, bool>();
+			foreach (DSSecurity.SECPermissionsRow row in new Sql.Permissions(ConnString).GetPermissionsForUser(username))
+			{
+				// A user without permissions gives one all-null row.
+				if (row.IsNull("FunctionKey"))
+					continue;
+				permissions[row.FunctionKey] = !row.IsStop;
+			}
+			return permissions;
 		}
 
 

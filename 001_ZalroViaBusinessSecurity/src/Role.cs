@@ -175,11 +175,35 @@ namespace ZalroVia.Business.Security
 		}
 
 		/// <summary>
-		/// Always returns false and changes nothing.
+		/// False when a user or a role is not found (nothing is changed then), or when an assignment fails.
 		/// </summary>
 		public bool AddUsersToRoles(string [] usernames, string [] roleNames)
 		{
-			return false;
+			ZalroVia.Business.Security.Sql.Users users = new ZalroVia.Business.Security.Sql.Users(this.ConnString);
+			Guid[] userIds = new Guid[usernames.Length];
+			for (int i = 0; i < usernames.Length; i++)
+			{
+				SECUsersRow user = users.GetUserByCode(usernames[i]);
+				if (user == null)
+					return false;
+				userIds[i] = user.UserId;
+			}
+
+			int[] roleIds = new int[roleNames.Length];
+			for (int i = 0; i < roleNames.Length; i++)
+			{
+				SECRolesRow role = GetRoleByName(roleNames[i]);
+				if (role == null)
+					return false;
+				roleIds[i] = role.ID;
+			}
+
+			foreach (Guid userId in userIds)
+			{
+				if (!users.Assign(roleIds, userId))
+					return false;
+			}
+			return true;
 		}
 
         public bool Add(SECRolesRow row)

@@ -294,12 +294,12 @@ namespace ZalroVia.Business.Security
 
         bool IUserProvider.ValidateUser(string username, string password, bool isSecurity)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return ValidateUser(username, password, isSecurity);
         }
 
         bool IUserProvider.ValidateUser(string username, string password)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return ValidateUser(username, password);
         }
 
         bool IUserProvider.ValidateUser(string username, string password, bool isSecurity, Guid EnterpriseId)
@@ -314,7 +314,7 @@ namespace ZalroVia.Business.Security
 
         DSSecurity.SECUsersDataTable IUserProvider.GetUsers()
         {
-            throw new Exception("The method or operation is not implemented.");
+            return GetUsers();
         }
 
         DSSecurity.SECUsersDataTable IUserProvider.GetUsers(Guid EnterpriseId)
@@ -324,7 +324,7 @@ namespace ZalroVia.Business.Security
 
         DSSecurity.SECUsersRow IUserProvider.GetUser(string username)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return GetUser(username);
         }
 
 

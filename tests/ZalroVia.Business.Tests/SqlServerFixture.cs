@@ -1,15 +1,15 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace ZalroVia.Business.Tests
 {
 	/// <summary>
-	/// Starts the SQL Server stand-in (stubs/SqlServer) on a free port of 127.0.0.1 with a new database,
+	/// Starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1 at the port of the "Security" connection
+	/// string of the tests' .config, with a new database,
 	/// once for the tests of the "SqlServer" collection, and stops it after them.
 	/// </summary>
 	public sealed class SqlServerFixture : IDisposable
@@ -27,18 +27,14 @@ namespace ZalroVia.Business.Tests
 				root = Path.GetDirectoryName(root);
 			string stub = Path.Combine(root, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll");
 
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-
+			ConnectionString = ConfigurationManager.ConnectionStrings["Security"].ConnectionString;
+			string port = new SqlConnectionStringBuilder(ConnectionString).DataSource.Split(',')[1];
 			process = Process.Start(new ProcessStartInfo("dotnet", "\"" + stub + "\" " + port + " \"" + dbFile + "\"")
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			});
 			process.StandardOutput.ReadLine();
-			ConnectionString = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Encrypt=false";
 		}
 
 		/// <summary>Empties every table, so that each test starts from an empty database.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -49,6 +50,32 @@ namespace ZalroVia.Common.DataAccess.Sql
 			using (SqlCommand command = CreateCommand(transaction.Connection, transaction, commandType, commandText, commandParameters))
 			{
 				return command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>
+		/// 在一个事务中对每组参数执行一次；有一次失败则全部回滚并返回 false
+		/// </summary>
+		public static bool ExecuteNonQueryInTransaction(SqlConnection connection, CommandType commandType,
+			string commandText, IEnumerable<SqlParameter[]> parameterSets)
+		{
+			connection.Open();
+			SqlTransaction transaction = connection.BeginTransaction();
+			try
+			{
+				foreach (SqlParameter[] commandParameters in parameterSets)
+					ExecuteNonQuery(transaction, commandType, commandText, commandParameters);
+				transaction.Commit();
+				return true;
+			}
+			catch (SqlException)
+			{
+				transaction.Rollback();
+				return false;
+			}
+			finally
+			{
+				connection.Close();
 			}
 		}
 

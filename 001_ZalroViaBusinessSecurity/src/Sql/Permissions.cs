@@ -332,6 +332,22 @@ namespace ZalroVia.Business.Security.Sql
 
 		}
 
+		private const string ASSIGN_SQL = "INSERT INTO SECPermissionRoleRelation(RoleID,PermissionID) VALUES(@roleId,@permissionId)";
+		private const string UNASSIGN_SQL = "DELETE SECPermissionRoleRelation WHERE RoleID = @roleId AND PermissionID = @permissionId";
+
+		/// <summary>
+		/// Assigns or cancels each permission for each role, all in one transaction.
+		/// </summary>
+		private bool Relate(string sql, int[] roleIds, int[] permissionIds)
+		{
+			System.Collections.Generic.List<SqlParameter[]> pairs = new System.Collections.Generic.List<SqlParameter[]>();
+			foreach (int roleId in roleIds)
+				foreach (int permissionId in permissionIds)
+					pairs.Add(new SqlParameter[] { new SqlParameter("@roleId", roleId), new SqlParameter("@permissionId", permissionId) });
+
+			return SqlHelper.ExecuteNonQueryInTransaction(sqlConn, CommandType.Text, sql, pairs);
+		}
+
 		/// <summary>
 		/// Assign a set of permissions to a role
 		/// </summary>
@@ -340,8 +356,7 @@ namespace ZalroVia.Business.Security.Sql
 		/// <returns></returns>
 		public bool Assign(int roleid,int[] permissionIds)
 		{
-			// Always returns false; no assignment is stored.
-			return false;
+			return Relate(ASSIGN_SQL, new int[] { roleid }, permissionIds);
 		}
 
 		/// <summary>
@@ -352,8 +367,7 @@ namespace ZalroVia.Business.Security.Sql
 		/// <returns></returns>
 		public bool Assign(int[] roleIds,int permissionId)
 		{
-			// Always returns false.
-			return false;
+			return Relate(ASSIGN_SQL, roleIds, new int[] { permissionId });
 		}
 
 		/// <summary>
@@ -364,8 +378,7 @@ namespace ZalroVia.Business.Security.Sql
 		/// <returns></returns>
 		public bool UnAssign(int roleid,int[] permissionIds)
 		{
-			// Always returns false.
-			return false;
+			return Relate(UNASSIGN_SQL, new int[] { roleid }, permissionIds);
 		}
 
 		/// <summary>
@@ -376,8 +389,7 @@ namespace ZalroVia.Business.Security.Sql
 		/// <returns></returns>
 		public bool UnAssign(int[] roleIds,int permissionId)
 		{
-			// Always returns false.
-			return false;
+			return Relate(UNASSIGN_SQL, roleIds, new int[] { permissionId });
 		}
 		
 	} // class Permissions

@@ -60,14 +60,11 @@ namespace ZalroVia.Business.Security.Sql
 		{
 			DSSecurity.SECRolesDataTable roleTable = new DSSecurity.SECRolesDataTable();
 
-			// Selects u.* from the user table into a roles table, and uses
-			// relRoleID/rolID/relUsrID column names that differ from the ID/RoleID/UserID names in
-			// the other queries here.
 			SqlHelper.FillDataTable(sqlConn,CommandType.Text,
-				@"SELECT      u.* 
-                    FROM     SECRoleUserRelation AS re LEFT OUTER JOIN SECRoles AS r ON re.relRoleID = r.rolID 
-                        LEFT OUTER JOIN SECLoginUsers AS u ON re.relUsrID = u.usrID
-                        WHERE     (u.usrCode = @usrCode) ",	
+				@"SELECT      r.* 
+                    FROM     SECRoleUserRelation AS re LEFT OUTER JOIN SECRoles AS r ON re.RoleID = r.ID 
+                        LEFT OUTER JOIN SECUsers AS u ON re.UserID = u.UserId
+                        WHERE     (u.UserName = @usrCode) ",	
 				roleTable,
 				new SqlParameter("@usrCode",userCode));
 
@@ -86,17 +83,20 @@ namespace ZalroVia.Business.Security.Sql
 		{
 			string userCode = "";
 			string roleName = "";
+			System.Collections.Generic.List<SqlParameter> ps = new System.Collections.Generic.List<SqlParameter>();
 
-			// Builds a quoted, comma-separated list, for example {"a","b"} gives 'a','b' after the
-			// trailing comma is cut.
+			// Builds a comma-separated list of parameters, one per name, for example {"a","b"} gives
+			// @usrCode0,@usrCode1 after the trailing comma is cut.
 			for (int i=userCodes.GetLowerBound(0);i<=userCodes.GetUpperBound(0);i++)
 			{
-				userCode = userCode + "'" +userCodes[i]+"'" + ",";
+				userCode = userCode + "@usrCode" + i + ",";
+				ps.Add(new SqlParameter("@usrCode" + i, userCodes[i]));
 			}
 
 			for (int i=roleNames.GetLowerBound(0);i<=roleNames.GetUpperBound(0);i++)
 			{
-				roleName = roleName + "'" +roleNames[i]+"'" + ",";
+				roleName = roleName + "@rolName" + i + ",";
+				ps.Add(new SqlParameter("@rolName" + i, roleNames[i]));
 			}
 
 			// An empty array leaves the string empty, and Substring(0, -1) then throws
@@ -104,15 +104,12 @@ namespace ZalroVia.Business.Security.Sql
 			userCode= userCode.Substring(0, userCode.Length -1);
 			roleName = roleName.Substring(0,roleName.Length -1);
 
-			// Each list is sent as a single parameter value, so IN sees one string such as
-			// 'a','b', not separate items.
 			SqlHelper.ExecuteNonQuery(
 				sqlConn,CommandType.Text,
-				@"DELETE SECRoleUserRelation FROM   SECRoleUserRelation AS re LEFT OUTER JOIN SECRoles AS r ON re.relRoleID = r.rolID 
-                        LEFT OUTER JOIN SECLoginUsers AS u ON re.relUsrID = u.usrID
-                        WHERE     (u.usrCode IN (@usrCodes) AND r.rolName IN(@rolNames)) ",
-				new SqlParameter("@usrCodes",userCode),
-				new SqlParameter("@rolNames",roleName));
+				@"DELETE SECRoleUserRelation FROM   SECRoleUserRelation AS re LEFT OUTER JOIN SECRoles AS r ON re.RoleID = r.ID 
+                        LEFT OUTER JOIN SECUsers AS u ON re.UserID = u.UserId
+                        WHERE     (u.UserName IN (" + userCode + ") AND r.Name IN(" + roleName + ")) ",
+				ps.ToArray());
 
 			// Returns true whatever the number of rows deleted.
 			return true;
@@ -131,7 +128,7 @@ namespace ZalroVia.Business.Security.Sql
 
 			SqlHelper.FillDataTable(sqlConn,CommandType.Text
 				,
-				@"SELECT   *   FROM     SECRoles      WHERE     (rolName = @rolName) ",	
+				@"SELECT   *   FROM     SECRoles      WHERE     (Name = @rolName) ",	
 				roleTable,
 				new SqlParameter("@rolName",roleName));
 
@@ -201,8 +198,7 @@ namespace ZalroVia.Business.Security.Sql
 			{
 				foreach (DSSecurity.SECRolesRow rol in roleTable)
 				{
-					// Deleted and Unchanged rows are skipped, so deleting rows here never reaches
-					// the database.
+					// Unchanged rows are skipped.
 					switch (rol.RowState)
 					{
 						case DataRowState.Added:
@@ -219,6 +215,12 @@ namespace ZalroVia.Business.Security.Sql
 								new SqlParameter("@rolID",rol.ID),
 								new SqlParameter("@rolName",rol.Name),
 								new SqlParameter("@rolDesc",rol.Description));
+							break;
+
+						case DataRowState.Deleted:
+							SqlHelper.ExecuteNonQuery(tran,CommandType.Text,
+								"DELETE SECRoles WHERE ID = @rolID",
+								new SqlParameter("@rolID",rol["ID", DataRowVersion.Original]));
 							break;
 					}
 				}
@@ -251,13 +253,15 @@ namespace ZalroVia.Business.Security.Sql
 		/// <returns></returns>
 		public bool IsUserInRole(string username,string rolename)
 		{
-			// ExecuteNonQuery on a SELECT does not report the rows read, so its result cannot be
-			// relied on to count matches.
-			int ret =  SqlHelper.ExecuteNonQuery(sqlConn,CommandType.Text,
+			// Counts the rows the query gives.
+			DataTable userTable = new DataTable();
+			SqlHelper.FillDataTable(sqlConn,CommandType.Text,
 				@"SELECT u.UserName FROM SECRoles r  LEFT OUTER JOIN SECRoleUserRelation re ON r.ID = re.roleID 
                                         LEFT OUTER JOIN SECUsers u ON re.userID = u.UserId WHERE r.Name = @rolename AND u.userName = @username",
+				userTable,
 				new SqlParameter("@username",username),
 				new SqlParameter("@rolename",rolename));
+			int ret = userTable.Rows.Count;
 
 			if (ret == 1)
 				return true;

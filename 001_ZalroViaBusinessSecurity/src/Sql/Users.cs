@@ -216,6 +216,18 @@ namespace ZalroVia.Business.Security.Sql
                             #endregion
                             break;
                         case DataRowState.Modified:
+                            SqlHelper.ExecuteNonQuery(trans, CommandType.Text,
+                                            @"UPDATE SECUsers SET UserName = @username,FriendName = @friendname,Password = @password,Description = @description WHERE UserId = @id",
+                                            new SqlParameter("@id", row["UserId", DataRowVersion.Original]),
+                                            new SqlParameter("@username", row.UserName),
+                                            new SqlParameter("@friendname", row.FriendName),
+                                            new SqlParameter("@password", row.Password),
+                                            new SqlParameter("@description", row.Description));
+                            break;
+                        case DataRowState.Deleted:
+                            SqlHelper.ExecuteNonQuery(trans, CommandType.Text,
+                                            "DELETE SECUsers WHERE UserId = @id",
+                                            new SqlParameter("@id", row["UserId", DataRowVersion.Original]));
                             break;
                     }
                 }
@@ -239,6 +251,22 @@ namespace ZalroVia.Business.Security.Sql
         #endregion
 
         #region 实现用户与角色关联和解除关联操作
+        private const String ASSIGN_SQL = "INSERT INTO SECRoleUserRelation(UserId,RoleId) VALUES(@userId,@roleId)";
+        private const String UNASSIGN_SQL = "DELETE SECRoleUserRelation WHERE UserId = @userId AND RoleId = @roleId";
+
+        /// <summary>
+        /// 在一个事务中对每个角色与每个用户执行关联或解除关联
+        /// </summary>
+        private bool Relate(String sql, int[] roleIds, Guid[] userIds)
+        {
+            System.Collections.Generic.List<SqlParameter[]> pairs = new System.Collections.Generic.List<SqlParameter[]>();
+            foreach (int roleId in roleIds)
+                foreach (Guid userId in userIds)
+                    pairs.Add(new SqlParameter[] { new SqlParameter("@userId", userId), new SqlParameter("@roleId", roleId) });
+
+            return SqlHelper.ExecuteNonQueryInTransaction(sqlConn, CommandType.Text, sql, pairs);
+        }
+
         /// <summary>
         /// 将若干用户与指定角色关联
         /// </summary>
@@ -247,7 +275,7 @@ namespace ZalroVia.Business.Security.Sql
         /// <returns></returns>
         public bool Assign(int roleId, Guid[] userIds)
         {
-            return false;
+            return Relate(ASSIGN_SQL, new int[] { roleId }, userIds);
         }
 
         /// <summary>
@@ -258,7 +286,7 @@ namespace ZalroVia.Business.Security.Sql
         /// <returns></returns>
         public bool Assign(int[] roleId, Guid userIds)
         {
-            return false;
+            return Relate(ASSIGN_SQL, roleId, new Guid[] { userIds });
         }
 
         /// <summary>
@@ -269,7 +297,7 @@ namespace ZalroVia.Business.Security.Sql
         /// <returns></returns>
         public bool UnAssign(int roleId, Guid[] userIds)
         {
-            return false;
+            return Relate(UNASSIGN_SQL, new int[] { roleId }, userIds);
         }
 
         /// <summary>
@@ -280,7 +308,7 @@ namespace ZalroVia.Business.Security.Sql
         /// <returns></returns>
         public bool UnAssign(int[] roleId, Guid userIds)
         {
-            return false;
+            return Relate(UNASSIGN_SQL, roleId, new Guid[] { userIds });
         }
         #endregion
     }
