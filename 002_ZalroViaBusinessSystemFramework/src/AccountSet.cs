@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Runtime.Serialization;
 
 
 namespace ZalroVia.Business.SystemFramework
@@ -8,7 +9,7 @@ namespace ZalroVia.Business.SystemFramework
 	/// 账套信息类
 	/// </summary>
 	[Serializable]
-	public class AccountSet:ConfigurationElement
+	public class AccountSet:ConfigurationElement, ISerializable
 	{
 		public int TcpPort;
 		public int HttpPort;
@@ -25,6 +26,25 @@ namespace ZalroVia.Business.SystemFramework
 			this.Properties.Add(new ConfigurationProperty("IsSavePassword", typeof(bool), false));
 			this.Properties.Add(new ConfigurationProperty("IsSaveLoginName", typeof(bool), false));
 			this.Properties.Add(new ConfigurationProperty("AuthorizationType", typeof(AuthorizationType), AuthorizationType.Form));
+		}
+		
+		/// <summary>
+		/// 账套的应用程序域留在服务器上，不随账套传递
+		/// </summary>
+		private AccountSet(SerializationInfo info, StreamingContext context):this()
+		{
+			ElementSerializer.GetProperties(this, info);
+			TcpPort = info.GetInt32("TcpPort");
+			HttpPort = info.GetInt32("HttpPort");
+			IsStop = info.GetBoolean("IsStop");
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			ElementSerializer.AddProperties(this, info);
+			info.AddValue("TcpPort", TcpPort);
+			info.AddValue("HttpPort", HttpPort);
+			info.AddValue("IsStop", IsStop);
 		}
 		
 		public string ConnectionString

@@ -1,11 +1,12 @@
 using System;
 using System.Configuration;
+using System.Runtime.Serialization;
 
 
 namespace ZalroVia.Business.SystemFramework
 {
 		[Serializable]
-	public class AccountSets : ConfigurationElementCollection
+	public class AccountSets : ConfigurationElementCollection, ISerializable, IDeserializationCallback
 	{
 		
 		/// <summary>
@@ -18,6 +19,32 @@ namespace ZalroVia.Business.SystemFramework
 		/// </summary>
 		private AccountSets():base()
 		{
+		}
+		
+		/// <summary>
+		/// 反序列化得到的账套，反序列化完成后加入
+		/// </summary>
+		[NonSerialized]
+		private AccountSet[] deserializedItems;
+		
+		private AccountSets(SerializationInfo info, StreamingContext context):this()
+		{
+			deserializedItems = (AccountSet[])info.GetValue("Items", typeof(AccountSet[]));
+		}
+		
+		void IDeserializationCallback.OnDeserialization(object sender)
+		{
+			foreach(AccountSet accSet in deserializedItems)
+			{
+				this.BaseAdd(accSet);
+			}
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			AccountSet[] items = new AccountSet[Count];
+			CopyTo(items, 0);
+			info.AddValue("Items", items);
 		}
 		
 		/// <summary>
@@ -46,7 +73,12 @@ namespace ZalroVia.Business.SystemFramework
 			}
 			set
 			{
-				
+				AccountSet stored = BaseGet(AccCode) as AccountSet;
+				if(stored != null && value != null)
+				{
+					stored.TcpPort = value.TcpPort;
+					stored.HttpPort = value.HttpPort;
+				}
 			}
 		}
 		

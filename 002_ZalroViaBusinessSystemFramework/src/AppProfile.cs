@@ -27,9 +27,9 @@ namespace ZalroVia.Business.SystemFramework
 
 		public AppProfile(SerializationInfo info, StreamingContext context)
 		{			
-			_Product  = (ApplicationInfo)info.GetValue("product",Product.GetType());
-			_ServerInfo = (ServerInfo)info.GetValue("ServerInfo", ServerInfo.GetType());
-			_AppType = (RunAs)info.GetValue("AppType",AppType.GetType());
+			_Product  = (ApplicationInfo)info.GetValue("product",typeof(ApplicationInfo));
+			_ServerInfo = (ServerInfo)info.GetValue("ServerInfo", typeof(ServerInfo));
+			_AppType = (RunAs)info.GetValue("AppType",typeof(RunAs));
 			try
 			{
 				_CurrentAccSet = (AccountSet)info.GetValue("CurrentAccSet", typeof(AccountSet));

@@ -25,6 +25,7 @@ namespace ZalroVia.Business.SystemFramework
 
 			Properties.Add(new System.Configuration.ConfigurationProperty("AccountSetList", typeof(AccountSets), null));
 			Properties.Add(new System.Configuration.ConfigurationProperty("Servers", typeof(ServerList), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty("RemotingClassList", typeof(RemotingClassCollection), null));
 			Properties.Add(new System.Configuration.ConfigurationProperty("IsService", typeof(bool), false));
 
 
@@ -217,6 +218,16 @@ namespace ZalroVia.Business.SystemFramework
 				return base["AccountSetList"] as AccountSets;
 			}
 		}
+		/// <summary>
+		/// 远程类列表
+		/// </summary>
+		public RemotingClassCollection RemotingClassList
+		{
+			get
+			{
+				return base["RemotingClassList"] as RemotingClassCollection;
+			}
+		}
 		
 		public static BizApplication Init(ApplicationInfo applicationInfo)
 		{
@@ -245,6 +256,5 @@ namespace ZalroVia.Business.SystemFramework
 		}
 		
 		private static BizApplication _Current;
-		public RemotingClassCollection RemotingClassList = null;		
 	}
 }

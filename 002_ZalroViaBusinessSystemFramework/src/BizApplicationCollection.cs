@@ -32,8 +32,7 @@ namespace ZalroVia.Business.SystemFramework
 			{
 				if(_Instance == null)
 				{
-					_Instance = new BizApplicationCollection();
-					ConfigurationManager.GetSection("Products");
+					_Instance = BizApplicationSection.BizApplications;
 				}
 				return _Instance;
 			}

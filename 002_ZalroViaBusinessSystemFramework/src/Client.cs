@@ -18,6 +18,7 @@ namespace ZalroVia.Business.SystemFramework
 		private string _CommandLine;
 		private string _CurrentDirectory;
 		private string _MachineName;
+		[NonSerialized]
 		private OperatingSystem _OSVersion;
 		private string _SystemDirectory;
 		private string _UserDomainName;

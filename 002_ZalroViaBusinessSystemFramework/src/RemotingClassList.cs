@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Runtime.Serialization;
 
 
 namespace ZalroVia.Business.SystemFramework
@@ -8,12 +9,22 @@ namespace ZalroVia.Business.SystemFramework
 	/// Summary description for RemotingClass.
 	/// </summary>
 	[Serializable]
-	public class RemotingClass : ConfigurationElement
+	public class RemotingClass : ConfigurationElement, ISerializable
 	{
 		internal RemotingClass():base()
 		{
 			this.Properties.Add(new ConfigurationProperty("ClassType",typeof(string), ""));
 			this.Properties.Add(new ConfigurationProperty("ClassURI", typeof(string), ""));
+		}
+		
+		private RemotingClass(SerializationInfo info, StreamingContext context):this()
+		{
+			ElementSerializer.GetProperties(this, info);
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			ElementSerializer.AddProperties(this, info);
 		}
 		
 		public string ClassType
@@ -45,9 +56,35 @@ namespace ZalroVia.Business.SystemFramework
 	/// Summary description for ClassList.
 	/// </summary>
 	[Serializable]
-	public class RemotingClassCollection : ConfigurationElementCollection
+	public class RemotingClassCollection : ConfigurationElementCollection, ISerializable, IDeserializationCallback
 	{
 		private RemotingClassCollection() {}
+		
+		/// <summary>
+		/// 反序列化得到的远程类，反序列化完成后加入
+		/// </summary>
+		[NonSerialized]
+		private RemotingClass[] deserializedItems;
+		
+		private RemotingClassCollection(SerializationInfo info, StreamingContext context)
+		{
+			deserializedItems = (RemotingClass[])info.GetValue("Items", typeof(RemotingClass[]));
+		}
+		
+		void IDeserializationCallback.OnDeserialization(object sender)
+		{
+			foreach(RemotingClass rc in deserializedItems)
+			{
+				BaseAdd(rc);
+			}
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			RemotingClass[] items = new RemotingClass[Count];
+			CopyTo(items, 0);
+			info.AddValue("Items", items);
+		}
 		
 		public RemotingClass this[int i]
 		{

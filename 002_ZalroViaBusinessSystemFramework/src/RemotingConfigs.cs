@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Runtime.Serialization;
 using ZalroVia.Utility;
 
 namespace ZalroVia.Business.SystemFramework
@@ -8,7 +9,7 @@ namespace ZalroVia.Business.SystemFramework
 	/// Summary description for ServerInfo.
 	/// </summary>
 	[Serializable]
-	public class ServerInfo : ConfigurationElement
+	public class ServerInfo : ConfigurationElement, ISerializable
 	{
 		public System.ServiceProcess.ServiceControllerStatus State;
 		
@@ -25,6 +26,18 @@ namespace ZalroVia.Business.SystemFramework
 			this.Properties.Add(new ConfigurationProperty("ProxyName", typeof(string), ""));
 			this.Properties.Add(new ConfigurationProperty("ProxyPort", typeof(int), 0));
 			this.Properties.Add(new ConfigurationProperty("LoginKey", typeof(string), ""));
+		}
+		
+		private ServerInfo(SerializationInfo info, StreamingContext context):this()
+		{
+			ElementSerializer.GetProperties(this, info);
+			State = (System.ServiceProcess.ServiceControllerStatus)info.GetValue("State", typeof(System.ServiceProcess.ServiceControllerStatus));
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			ElementSerializer.AddProperties(this, info);
+			info.AddValue("State", State);
 		}
 		
 		
@@ -249,7 +262,7 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			if (si != null)
 			{
-				this.BaseRemove(si);
+				this.BaseRemove(si.ServerID);
 			}
 		}
 		

@@ -25,7 +25,6 @@ namespace ZalroVia.Business.SystemFramework
 
 		void ITrackingHandler.DisconnectedObject(object obj)
 		{
-			throw new Exception("The method or operation is not implemented.");
 		}
 
 		void ITrackingHandler.MarshaledObject(object obj, ObjRef or)
@@ -44,7 +43,6 @@ namespace ZalroVia.Business.SystemFramework
 
 		void ITrackingHandler.UnmarshaledObject(object obj, ObjRef or)
 		{
-			throw new Exception("The method or operation is not implemented.");
 		}
 
 		#endregion

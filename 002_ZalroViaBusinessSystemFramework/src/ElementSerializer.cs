@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Configuration;
+using System.Runtime.Serialization;
+
+namespace ZalroVia.Business.SystemFramework
+{
+	/// <summary>
+	/// 配置元素在应用程序域之间、远程调用之间按值传递时，其配置属性的序列化
+	/// </summary>
+	internal static class ElementSerializer
+	{
+		/// <summary>
+		/// 写入各配置属性的值。Mono 每新建一个元素就把它的属性再列一次：每个名称只写一次。
+		/// </summary>
+		internal static void AddProperties(ConfigurationElement element, SerializationInfo info)
+		{
+			List<string> names = new List<string>();
+			foreach(PropertyInformation p in element.ElementInformation.Properties)
+			{
+				if(names.Contains(p.Name))
+					continue;
+				names.Add(p.Name);
+				info.AddValue(p.Name, p.Value);
+			}
+		}
+
+		/// <summary>
+		/// 读回 AddProperties 写入的各配置属性的值
+		/// </summary>
+		internal static void GetProperties(ConfigurationElement element, SerializationInfo info)
+		{
+			foreach(PropertyInformation p in element.ElementInformation.Properties)
+			{
+				p.Value = info.GetValue(p.Name, p.Type);
+			}
+		}
+	}
+}
