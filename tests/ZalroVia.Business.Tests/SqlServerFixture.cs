@@ -20,12 +20,8 @@ namespace ZalroVia.Business.Tests
 
 		public SqlServerFixture()
 		{
-			string testDir = Path.GetDirectoryName(new Uri(typeof(SqlServerFixture).Assembly.CodeBase).LocalPath);
-			string configuration = new DirectoryInfo(testDir).Parent.Name;
-			string root = testDir;
-			while (!File.Exists(Path.Combine(root, "ZalroVia.sln")))
-				root = Path.GetDirectoryName(root);
-			string stub = Path.Combine(root, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll");
+			string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
+			string stub = Path.Combine(ProgramDomain.Root, "stubs", "SqlServer", "bin", configuration, "net10.0", "SqlServer.dll");
 
 			ConnectionString = ConfigurationManager.ConnectionStrings["Security"].ConnectionString;
 			string port = new SqlConnectionStringBuilder(ConnectionString).DataSource.Split(',')[1];
