@@ -114,10 +114,18 @@ namespace ZalroVia.Business.SystemFramework
 				return _Instance; 
 			} 
 		}
+		private static bool IsChannelRegistered = false;
 		public string[] GetUrlsForType(Type type)
 		{
 			try
 			{
+				if(!IsChannelRegistered)
+				{
+					//本域的通道，及设置 SvcController.InstanceForRemoting 的跟踪处理程序
+					RemotingUtil.RegisterChannel(-1, 0);
+					System.Runtime.Remoting.Services.TrackingServices.RegisterTrackingHandler(new SecurityTrackingHandler());
+					IsChannelRegistered = true;
+				}
 				MarshalByRefObject ctrl = (MarshalByRefObject)AppDomain.CurrentDomain.CreateInstanceAndUnwrap(
 					type.Assembly.FullName, 
 					type.FullName, 

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Runtime.Serialization;
 
 namespace ZalroVia.Business.SystemFramework
 {
@@ -7,7 +8,7 @@ namespace ZalroVia.Business.SystemFramework
 	/// 应用程序产品
 	/// </summary>
 	[Serializable()]
-	public class BizApplication:System.Configuration.ConfigurationElement
+	public class BizApplication:System.Configuration.ConfigurationElement, ISerializable
 	{
 		internal BizApplication()
 		{
@@ -39,6 +40,19 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			Name = name;
 			Title = title;
+		}
+		
+		/// <summary>
+		/// 只带可序列化的设置(不带服务器列表和参数)
+		/// </summary>
+		private BizApplication(SerializationInfo info, StreamingContext context):this()
+		{
+			ElementSerializer.GetProperties(this, info);
+		}
+		
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			ElementSerializer.AddProperties(this, info);
 		}
 		/// <summary>
 		/// 是否是服务

@@ -10,14 +10,14 @@ namespace ZalroVia.Business.SystemFramework
 	internal static class ElementSerializer
 	{
 		/// <summary>
-		/// 写入各配置属性的值。Mono 每新建一个元素就把它的属性再列一次：每个名称只写一次。
+		/// 写入各配置属性中可序列化的值。Mono 每新建一个元素就把它的属性再列一次：每个名称只写一次。
 		/// </summary>
 		internal static void AddProperties(ConfigurationElement element, SerializationInfo info)
 		{
 			List<string> names = new List<string>();
 			foreach(PropertyInformation p in element.ElementInformation.Properties)
 			{
-				if(names.Contains(p.Name))
+				if(names.Contains(p.Name) || (p.Value != null && !p.Value.GetType().IsSerializable))
 					continue;
 				names.Add(p.Name);
 				info.AddValue(p.Name, p.Value);
@@ -25,13 +25,15 @@ namespace ZalroVia.Business.SystemFramework
 		}
 
 		/// <summary>
-		/// 读回 AddProperties 写入的各配置属性的值
+		/// 读回 AddProperties 写入的配置属性的值
 		/// </summary>
 		internal static void GetProperties(ConfigurationElement element, SerializationInfo info)
 		{
-			foreach(PropertyInformation p in element.ElementInformation.Properties)
+			foreach(SerializationEntry entry in info)
 			{
-				p.Value = info.GetValue(p.Name, p.Type);
+				PropertyInformation p = element.ElementInformation.Properties[entry.Name];
+				if(p != null)
+					p.Value = entry.Value;
 			}
 		}
 	}

@@ -123,6 +123,8 @@ namespace ZalroVia.Business.SystemFramework
 			SvcController ctrl = null;
 			try
 			{
+				//回调通道：收听服务状态改变
+				RemotingUtil.RegisterChannel(-1, 0);
 				ctrl = (SvcController)System.Activator.GetObject(typeof(SvcController)
 					,ser.URL + URI);
 				string[] urls = ctrl.GetManagerUrls();
@@ -134,7 +136,6 @@ namespace ZalroVia.Business.SystemFramework
 						try
 						{
 							System.UriBuilder ub = new UriBuilder(urls[i]);
-							ub.Path = URI;
 							ub.ToString();
 							ctrl = (SvcController)System.Activator.GetObject(typeof(SvcController)
 								,ub.ToString());
