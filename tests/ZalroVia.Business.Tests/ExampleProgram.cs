@@ -24,7 +24,7 @@ namespace ZalroVia.Business.Tests
 			foreach (string file in Directory.GetFiles(built))
 				File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
 			string config = Path.Combine(folder, example + ".exe.config");
-			File.WriteAllText(config, File.ReadAllText(config).Replace("18085", port.ToString())
+			File.WriteAllText(config, File.ReadAllText(config).Replace("TcpPort=\"18085\"", "TcpPort=\"" + port + "\"")
 				.Replace("127.0.0.1,14330", "127.0.0.1,14331").Replace("</BizApplication>", "</BizApplication>" + configText));
 
 			ProcessStartInfo start = new ProcessStartInfo("mono", example + ".exe " + string.Join(" ", args));

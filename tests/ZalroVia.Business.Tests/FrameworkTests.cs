@@ -117,6 +117,25 @@ namespace ZalroVia.Business.Tests
 				}
 			}
 
+			[Fact]
+			public void ManagerStopsAndStartsTheRunningServer()
+			{
+				int port = ProgramDomain.FreePort();
+				using (ExampleProgram server = new ExampleProgram("DemoServer", port, "", "tcpport", port.ToString()))
+				{
+					server.ReadUntil("Status:");
+					string url = "tcp://127.0.0.1:" + port + "/";
+					using (ExampleProgram manager = new ExampleProgram("DemoManager", port, ""))
+					{
+						Assert.Equal("Status: Running\nProduct: Demo, account sets: 001\nStatusChange: StopPending\nStatusChange: Stopped\n"
+							+ url + " listens: False\nStatusChange: StartPending\nStatusChange: Running\nStatus: Running\n"
+							+ url + " listens: True\n", manager.Finish());
+					}
+					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, "001", "demo", "demo-pw"));
+					server.Finish();
+				}
+			}
+
 			private static string RunClient(int port, params string[] args)
 			{
 				using (ExampleProgram client = new ExampleProgram("DemoClient", port, "", args))

@@ -65,7 +65,8 @@ namespace ZalroVia.Business.Tests
 		/// <summary>The README example's .config of DemoServer or DemoClient, with its port replaced.</summary>
 		public static string ExampleConfig(string example, int port)
 		{
-			return NewConfig(File.ReadAllText(Path.Combine(Root, "examples", example, "App.config")), "18085", port.ToString(),
+			return NewConfig(File.ReadAllText(Path.Combine(Root, "examples", example, "App.config")),
+				"TcpPort=\"18085\"", "TcpPort=\"" + port + "\"",
 				"127.0.0.1,14330", "127.0.0.1,14331");
 		}
 
