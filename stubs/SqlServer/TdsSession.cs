@@ -44,8 +44,7 @@ namespace SqlServerStandIn
                     {
                         Dispatch(type, new BinaryReader(new MemoryStream(message), Encoding.Unicode), reply);
                     }
-                    catch (Exception e) when (e is SqliteException || e is NotSupportedException || e is FormatException
-                        || e is InvalidCastException || e is OverflowException || e is InvalidOperationException)
+                    catch (Exception e) when (!(e is IOException))
                     {
                         reply.Error(e.Message);
                         reply.Done(DoneError, 0, 0);
