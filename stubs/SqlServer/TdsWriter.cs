@@ -47,24 +47,24 @@ namespace SqlServerStandIn
 
         public void EnvChange(byte type, string newValue, string oldValue)
         {
-            byte[] newBytes = Encoding.Unicode.GetBytes(newValue), oldBytes = Encoding.Unicode.GetBytes(oldValue);
-            output.Write((byte)0xE3);
-            output.Write((ushort)(3 + newBytes.Length + oldBytes.Length));
-            output.Write(type);
-            output.Write((byte)newValue.Length);
-            output.Write(newBytes);
-            output.Write((byte)oldValue.Length);
-            output.Write(oldBytes);
+            WriteEnvChange(type, Encoding.Unicode.GetBytes(newValue), newValue.Length,
+                Encoding.Unicode.GetBytes(oldValue), oldValue.Length);
         }
 
         public void EnvChangeBytes(byte type, byte[] newValue, byte[] oldValue)
         {
+            WriteEnvChange(type, newValue, newValue.Length, oldValue, oldValue.Length);
+        }
+
+        /// <summary>The lengths are in characters for text values, in bytes for binary ones.</summary>
+        private void WriteEnvChange(byte type, byte[] newValue, int newLength, byte[] oldValue, int oldLength)
+        {
             output.Write((byte)0xE3);
             output.Write((ushort)(3 + newValue.Length + oldValue.Length));
             output.Write(type);
-            output.Write((byte)newValue.Length);
+            output.Write((byte)newLength);
             output.Write(newValue);
-            output.Write((byte)oldValue.Length);
+            output.Write((byte)oldLength);
             output.Write(oldValue);
         }
 
