@@ -9,8 +9,8 @@ using Xunit;
 namespace ZalroVia.Business.Tests
 {
 	/// <summary>
-	/// Jobs F1-F6 as the README's example joins them: each program (server, client) in a domain of its own,
-	/// with the example's .config.
+	/// Jobs F1-F6 as the README's example joins them: its programs run as the README runs them, and the
+	/// calls a program makes run in a domain of their own with a .config of their own.
 	/// </summary>
 	public class FrameworkTests
 	{
@@ -73,9 +73,9 @@ namespace ZalroVia.Business.Tests
 				{
 					Assert.Equal("True", caller.Run(args =>
 					{
-						Server server1 = (Server)Activator.GetObject(typeof(Server), "tcp://127.0.0.1:" + args[0] + "/ZalroVia_Server");
+						Server mainServer = (Server)Activator.GetObject(typeof(Server), "tcp://127.0.0.1:" + args[0] + "/ZalroVia_Server");
 						Server clockService = (Server)Activator.GetObject(typeof(Server), "tcp://127.0.0.1:" + args[0] + "/Service/Clock");
-						return (server1.GetNowDateTime().Year > 2000 && clockService.GetNowDateTime().Year > 2000).ToString();
+						return (mainServer.GetNowDateTime().Year > 2000 && clockService.GetNowDateTime().Year > 2000).ToString();
 					}, port.ToString()));
 				}
 				Assert.Equal("StatusChange: StartPending\nStatusChange: Running\nStatus: Running at tcp://127.0.0.1:" + port + "/\n"
