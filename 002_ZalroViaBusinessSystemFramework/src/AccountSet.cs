@@ -18,6 +18,7 @@ namespace ZalroVia.Business.SystemFramework
 		
 		internal AccountSet():base()
 		{
+			if(Properties.Count > 0) return;
 			this.Properties.Add(new ConfigurationProperty("Code", typeof(string), ""));
 			this.Properties.Add(new ConfigurationProperty("Name", typeof(string), ""));
 			this.Properties.Add(new ConfigurationProperty("ConnectionStringName", typeof(string), ""));

@@ -12,6 +12,8 @@ namespace ZalroVia.Business.SystemFramework
 	{
 		internal BizApplication()
 		{
+			//每类元素只加一次配置属性：Mono 中同类元素共用一个属性列表，且 Add 不跳过已有的名称
+			if(Properties.Count > 0) return;
 			Properties.Add(new System.Configuration.ConfigurationProperty("Name", typeof(string), ""));
 			Properties.Add(new System.Configuration.ConfigurationProperty("Title", typeof(string), ""));
 			Properties.Add(new System.Configuration.ConfigurationProperty("DefaultAccount", typeof(string), null));

@@ -27,6 +27,7 @@ namespace ZalroVia.Business.SystemFramework
 
 		public BizApplicationSection()
 		{
+			if(Properties.Count > 0) return;
 			this.Properties.Add(new ConfigurationProperty(CONFIG_NAME, typeof(BizApplicationCollection),null,ConfigurationPropertyOptions.IsDefaultCollection));
 		}
 		

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Configuration;
 using System.Runtime.Serialization;
 
@@ -10,16 +9,14 @@ namespace ZalroVia.Business.SystemFramework
 	internal static class ElementSerializer
 	{
 		/// <summary>
-		/// 写入各配置属性中可序列化的值。Mono 每新建一个元素就把它的属性再列一次：每个名称只写一次。
+		/// 写入各配置属性中可序列化的值
 		/// </summary>
 		internal static void AddProperties(ConfigurationElement element, SerializationInfo info)
 		{
-			List<string> names = new List<string>();
 			foreach(PropertyInformation p in element.ElementInformation.Properties)
 			{
-				if(names.Contains(p.Name) || (p.Value != null && !p.Value.GetType().IsSerializable))
+				if(p.Value != null && !p.Value.GetType().IsSerializable)
 					continue;
-				names.Add(p.Name);
 				info.AddValue(p.Name, p.Value);
 			}
 		}

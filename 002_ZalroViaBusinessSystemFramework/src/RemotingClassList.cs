@@ -13,6 +13,7 @@ namespace ZalroVia.Business.SystemFramework
 	{
 		internal RemotingClass():base()
 		{
+			if(Properties.Count > 0) return;
 			this.Properties.Add(new ConfigurationProperty("ClassType",typeof(string), ""));
 			this.Properties.Add(new ConfigurationProperty("ClassURI", typeof(string), ""));
 		}

@@ -15,6 +15,7 @@ namespace ZalroVia.Business.SystemFramework
 		
 		internal ServerInfo():base()
 		{
+			if(Properties.Count > 0) return;
 			this.Properties.Add(new ConfigurationProperty("ServerID", typeof(Guid), new Guid()));
 			this.Properties.Add(new ConfigurationProperty("NameOrIP", typeof(string), "127.0.0.1"));
 			this.Properties.Add(new ConfigurationProperty("Describe", typeof(string), "本机"));
@@ -268,6 +269,11 @@ namespace ZalroVia.Business.SystemFramework
 		
 		public ServerInfo GetServerInfo(string nameOrIp, int tcpPort, int httpPort)
 		{
+			foreach (ServerInfo si in this)
+			{
+				if (si.NameOrIP == nameOrIp && si.TcpPort == tcpPort && si.HttpPort == httpPort)
+					return si;
+			}
 			return null;
 		}
 		

@@ -17,32 +17,41 @@ namespace ZalroVia.Business.Tests
 		[Fact]
 		public void SettingsOfANewProductAreSavedAndReadBack()
 		{
-			string config = ProgramDomain.NewConfig("<?xml version=\"1.0\"?><configuration></configuration>");
+			string config = ProgramDomain.NewConfig("<?xml version=\"1.0\"?><configuration><configSections>"
+				+ "<sectionGroup name=\"ZalroVia.BizApplication\" type=\"" + typeof(BizApplicationSectionGroup).AssemblyQualifiedName + "\">"
+				+ "<section name=\"BizApplications\" type=\"" + typeof(BizApplicationSection).AssemblyQualifiedName + "\" /></sectionGroup>"
+				+ "</configSections><ZalroVia.BizApplication><BizApplications><BizApplications><BizApplication Name=\"Other\" Title=\"Other\" />"
+				+ "</BizApplications></BizApplications></ZalroVia.BizApplication></configuration>");
 			Assert.Equal("Shop Shop Single", Start(config, args =>
 			{
-				BizApplication.Init(new ApplicationInfo { Name = "Shop", Title = "Shop" });
-				return BizApplication.Current.Name + " " + AppProfile.Product.Name + " " + AppProfile.AppType;
-			}));
-			Start(config, args =>
-			{
-				BizApplication app = BizApplication.Init(new ApplicationInfo { Name = "Shop" });
+				BizApplication app = BizApplication.Init(new ApplicationInfo { Name = "Shop", Title = "Shop" });
+				string started = BizApplication.Current.Name + " " + AppProfile.Product.Name + " " + AppProfile.AppType;
 				app.RunAs = RunAs.Client;
 				ServerInfo server = app.Servers.New();
 				server.ServerID = Guid.NewGuid();
 				server.TcpPort = 19001;
+				server.HttpPort = -1;
 				app.DefaultServer = server.ServerID;
 				app.Servers.New().ServerID = Guid.NewGuid();
-				app.Servers.Remove(app.Servers[1]);
-				app.AccountSetList.New().Code = "001";
+				app.Servers.New().ServerID = Guid.NewGuid();
+				app.Servers.Remove(app.Servers[2]);
+				app.AccountSetList.New().Code = "A01";
+				AccountSet branch = app.AccountSetList.New();
+				branch.Code = "A02";
+				branch.Name = "Branch";
 				app.Parameters.Add(new NameValueConfigurationElement("RoleProviderName", "Roles"));
 				BizApplication.Save();
-				return null;
-			});
-			Assert.Equal("Client 1 19001 001 Roles", Start(config, args =>
+				return started;
+			}));
+			Assert.Equal("Client 2 19001 Branch Roles Other True True", Start(config, args =>
 			{
 				BizApplication app = BizApplication.Init(new ApplicationInfo { Name = "Shop" });
-				return AppProfile.AppType + " " + app.Servers.Count + " " + app.Servers[app.DefaultServer].TcpPort + " "
-					+ app.AccountSetList["001"].Code + " " + app.Parameters["RoleProviderName"].Value;
+				ServerList servers = app.Servers;
+				return AppProfile.AppType + " " + servers.Count + " " + servers[app.DefaultServer].TcpPort + " "
+					+ app.AccountSetList["A02"].Name + " " + app.Parameters["RoleProviderName"].Value + " "
+					+ BizApplicationSection.BizApplications["Other"].Name + " "
+					+ (servers.GetServerInfo("127.0.0.1", 19001, -1) == servers[app.DefaultServer]) + " "
+					+ (servers.GetServerInfo("127.0.0.1", 19002, -1) == null);
 			}));
 		}
 
