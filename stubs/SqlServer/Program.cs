@@ -1,6 +1,7 @@
 // SQL Server stand-in (stubs/): not SQL Server. A small TDS server on 127.0.0.1 that speaks as much of the
 // protocol as Mono's System.Data.SqlClient needs (Encrypt=false, SQL logins) and hands the SQL to SQLite.
-// Usage: SqlServer <port> <database file>. A new database file gets the security schema (Security.sql).
+// Usage: SqlServer <port> <database file>. A new database file gets the security schema (Security.sql), its
+// text compared without regard to case, as by SQL Server's default collation.
 using System;
 using System.IO;
 using System.Net;
@@ -27,7 +28,7 @@ namespace SqlServerStandIn
                 using (SqliteConnection db = SqlEngine.Open(connectionString))
                 using (SqliteCommand command = db.CreateCommand())
                 {
-                    command.CommandText = schema;
+                    command.CommandText = System.Text.RegularExpressions.Regex.Replace(schema, @"nvarchar\(\d+\)", "$0 COLLATE NOCASE");
                     command.ExecuteNonQuery();
                 }
             }

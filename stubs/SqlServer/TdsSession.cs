@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -176,7 +177,11 @@ namespace SqlServerStandIn
                 command.Transaction = transaction;
                 command.CommandText = SqlEngine.Rewrite(sql);
                 foreach (KeyValuePair<string, object> p in parameters)
+                {
+                    // SQL Server binds a parameter whatever the case of its name in the SQL; SQLite only to the same spelling
+                    command.CommandText = Regex.Replace(command.CommandText, Regex.Escape(p.Key) + @"\b", _ => p.Key, RegexOptions.IgnoreCase);
                     command.Parameters.AddWithValue(p.Key, SqlEngine.ToSqlite(p.Value));
+                }
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
                     do

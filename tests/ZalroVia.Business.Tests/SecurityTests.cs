@@ -79,6 +79,7 @@ namespace ZalroVia.Business.Tests
 			((ZalroViaPrincipal)principal).Logout();
 			Assert.Equal("", principal.Identity.Name);
 			Assert.False(principal.Identity.IsAuthenticated);
+			ZalroViaPrincipal.Login("A", "a-pw", false);
 		}
 
 		[Fact]
@@ -169,10 +170,27 @@ namespace ZalroVia.Business.Tests
 			Assert.Equal(new Dictionary<string, bool> { { "key1", true }, { "key2", false } }, granted);
 			Assert.Empty(ZalroViaPrincipal.PermissionProvider.GetPermissions("b"));
 
+			table[0].Name = "renamed";
+			table[0].IsStop = true;
+			Assert.True(permissions.Update(table[0]));
+			Assert.Equal("renamed True", PermissionNames(permissions)[0]);
+			Assert.False(ZalroViaPrincipal.PermissionProvider.GetPermissions("a")["key1"]);
+			foreach (DSSecurity.SECPermissionsRow row in table)
+				row.Name = "all" + row.ID;
+			Assert.True(permissions.Update(table));
+			Assert.Equal(new[] { "all1 True", "all2 True", "all3 False" }, PermissionNames(permissions));
+			Assert.False(permissions.Update(SqlStandInTests.PermissionTable(1, 9)));
+			Assert.Equal("all1 True", PermissionNames(permissions)[0]);
+
 			Assert.True(permissions.UnAssign(1, new[] { 2 }));
 			Assert.True(permissions.UnAssign(new[] { 2 }, 3));
 			Assert.Equal(new[] { 1 }, permissions.GetPermissionsForRole(1).Rows.Cast<DSSecurity.SECPermissionsRow>().Select(p => p.ID));
 			Assert.Equal(0, permissions.GetPermissionsForRole(2).Count);
+		}
+
+		private static string[] PermissionNames(Security.Sql.Permissions permissions)
+		{
+			return permissions.GetAllPermissions().Rows.Cast<DSSecurity.SECPermissionsRow>().OrderBy(p => p.ID).Select(p => p.Name + " " + p.IsStop).ToArray();
 		}
 	}
 }
