@@ -57,8 +57,8 @@ namespace Demo
 		}
 
 		/// <summary>
-		/// On a new database: the user, in role DemoUsers (not DemoAdmins), whose permissions are
-		/// Demo.Open and Demo.Delete, the latter stopped.
+		/// A user not yet in the database, in role DemoUsers; on a new database also the roles DemoUsers and
+		/// DemoAdmins, and the permissions of DemoUsers: Demo.Open and Demo.Delete, the latter stopped.
 		/// </summary>
 		private static void AddDemoUser(string name, string password)
 		{
@@ -71,6 +71,12 @@ namespace Demo
 			user.Add(userRow);
 
 			Role role = new Role();
+			if (role.GetRoleByName("DemoUsers") != null)
+			{
+				role.AddUsersToRoles(new[] { name }, new[] { "DemoUsers" });
+				Console.WriteLine("Added user " + name + " in role DemoUsers.");
+				return;
+			}
 			string[] roles = { "DemoUsers", "DemoAdmins" };
 			for (int i = 0; i < roles.Length; i++)
 			{
