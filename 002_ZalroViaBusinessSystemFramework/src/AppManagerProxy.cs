@@ -131,6 +131,7 @@ namespace ZalroVia.Business.SystemFramework
 			
 			if (AppProfile.ServerInfo.HttpPort > 0)
 			{
+				RemotingUtil.RegisterChannel(0, -1);
 				serverURL = accSet.HttpUrl;
 			}
 			else if (AppProfile.ServerInfo.TcpPort > 0)

@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
 using System.Configuration;
+using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Remoting.Messaging;
 using System.Runtime.Serialization.Formatters;
 
 namespace ZalroVia.Utility.Remoting
@@ -34,7 +36,9 @@ namespace ZalroVia.Utility.Remoting
 			TcpPort = -1;
 			if(httpPort >= 0)
 			{
-				HttpPort = Register(new HttpChannel(ChannelProperties("http", httpPort), ClientSink(), ServerSink()));
+				IClientChannelSinkProvider clientSink = ClientSink();
+				clientSink.Next = new ClosingResponseSinkProvider();
+				HttpPort = Register(new HttpChannel(ChannelProperties("http", httpPort), clientSink, ServerSink()));
 			}
 			if(tcpPort >= 0)
 			{
@@ -73,6 +77,73 @@ namespace ZalroVia.Utility.Remoting
 			ChannelServices.RegisterChannel(channel, false);
 			ChannelDataStore data = channel.ChannelData as ChannelDataStore;
 			return new Uri(data.ChannelUris[0]).Port;
+		}
+
+		/// <summary>
+		/// HTTP 客户端通道的应答：复制后关闭传输的应答流。Mono 的 HTTP 客户端通道不关闭应答，
+		/// 每次调用都占住一个连接，连接数用尽后调用就一直等待。
+		/// </summary>
+		private class ClosingResponseSinkProvider : IClientChannelSinkProvider
+		{
+			private IClientChannelSinkProvider next;
+
+			public IClientChannelSinkProvider Next
+			{
+				get { return next; }
+				set { next = value; }
+			}
+
+			public IClientChannelSink CreateSink(IChannelSender channel, string url, object remoteChannelData)
+			{
+				return new ClosingResponseSink(next.CreateSink(channel, url, remoteChannelData));
+			}
+		}
+
+		private class ClosingResponseSink : IClientChannelSink
+		{
+			private readonly IClientChannelSink next;
+
+			public ClosingResponseSink(IClientChannelSink next)
+			{
+				this.next = next;
+			}
+
+			public IClientChannelSink NextChannelSink
+			{
+				get { return next; }
+			}
+
+			public IDictionary Properties
+			{
+				get { return null; }
+			}
+
+			public void ProcessMessage(IMessage msg, ITransportHeaders requestHeaders, Stream requestStream,
+				out ITransportHeaders responseHeaders, out Stream responseStream)
+			{
+				Stream transportStream;
+				next.ProcessMessage(msg, requestHeaders, requestStream, out responseHeaders, out transportStream);
+				MemoryStream copy = new MemoryStream();
+				transportStream.CopyTo(copy);
+				transportStream.Close();
+				copy.Position = 0;
+				responseStream = copy;
+			}
+
+			public void AsyncProcessRequest(IClientChannelSinkStack sinkStack, IMessage msg, ITransportHeaders headers, Stream stream)
+			{
+				next.AsyncProcessRequest(sinkStack, msg, headers, stream);
+			}
+
+			public void AsyncProcessResponse(IClientResponseChannelSinkStack sinkStack, object state, ITransportHeaders headers, Stream stream)
+			{
+				sinkStack.AsyncProcessResponse(headers, stream);
+			}
+
+			public Stream GetRequestStream(IMessage msg, ITransportHeaders headers)
+			{
+				return next.GetRequestStream(msg, headers);
+			}
 		}
 	}
 }

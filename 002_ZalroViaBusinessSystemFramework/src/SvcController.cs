@@ -123,8 +123,8 @@ namespace ZalroVia.Business.SystemFramework
 			SvcController ctrl = null;
 			try
 			{
-				//回调通道：收听服务状态改变
-				RemotingUtil.RegisterChannel(-1, 0);
+				//回调通道：收听服务状态改变(控制器所在的域只有 TCP 通道)；服务器走 HTTP 时另加 HTTP 客户端通道
+				RemotingUtil.RegisterChannel(ser.HttpPort > 0 ? 0 : -1, 0);
 				ctrl = (SvcController)System.Activator.GetObject(typeof(SvcController)
 					,ser.URL + URI);
 				string[] urls = ctrl.GetManagerUrls();

@@ -7,7 +7,8 @@ namespace ZalroVia.Business.Tests
 {
 	/// <summary>
 	/// One of the README example's programs run as the README runs it (mono DemoServer.exe ...), from a copy
-	/// of its build folder whose .config names the port given and the tests' SQL Server stand-in.
+	/// of its build folder whose .config names the port given (and the HTTP port, where one is given) and the
+	/// tests' SQL Server stand-in.
 	/// </summary>
 	public sealed class ExampleProgram : IDisposable
 	{
@@ -16,6 +17,11 @@ namespace ZalroVia.Business.Tests
 		public readonly StringBuilder Output = new StringBuilder();
 
 		public ExampleProgram(string example, int port, string configText, params string[] args)
+			: this(example, port, -1, configText, args)
+		{
+		}
+
+		public ExampleProgram(string example, int port, int httpPort, string configText, params string[] args)
 		{
 			string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
 			string built = Path.Combine(ProgramDomain.Root, "examples", example, "bin", configuration, "net48");
@@ -25,6 +31,7 @@ namespace ZalroVia.Business.Tests
 				File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
 			string config = Path.Combine(folder, example + ".exe.config");
 			File.WriteAllText(config, File.ReadAllText(config).Replace("TcpPort=\"18085\"", "TcpPort=\"" + port + "\"")
+				.Replace("HttpPort=\"-1\"", "HttpPort=\"" + httpPort + "\"")
 				.Replace("127.0.0.1,14330", "127.0.0.1,14331").Replace("</BizApplication>", "</BizApplication>" + configText));
 
 			ProcessStartInfo start = new ProcessStartInfo("mono", example + ".exe " + string.Join(" ", args));

@@ -145,9 +145,35 @@ namespace ZalroVia.Business.Tests
 				}
 			}
 
+			[Fact]
+			public void ClientsAndTheManagerReachTheServerOverHttp()
+			{
+				int port = ProgramDomain.FreePort(), http = ProgramDomain.FreePort();
+				string url = "http://127.0.0.1:" + http + "/";
+				using (ExampleProgram server = new ExampleProgram("DemoServer", port, http, "", "httpport", http.ToString(), "tcpport", port.ToString()))
+				{
+					Assert.Equal("Status: Running at " + url, server.ReadUntil("Status:"));
+					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, http, "001", "demo", "demo-pw"));
+					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, http, "001", "demo", "demo-pw"));
+					using (ExampleProgram manager = new ExampleProgram("DemoManager", port, http, ""))
+					{
+						Assert.Equal("Status: Running\nProduct: Demo, account sets: 001\nStatusChange: StopPending\nStatusChange: Stopped\n"
+							+ url + " listens: False\nStatusChange: StartPending\nStatusChange: Running\nStatus: Running\n"
+							+ url + " listens: True\n", manager.Finish());
+					}
+					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, http, "001", "demo", "demo-pw"));
+					server.Finish();
+				}
+			}
+
 			private static string RunClient(int port, params string[] args)
 			{
-				using (ExampleProgram client = new ExampleProgram("DemoClient", port, "", args))
+				return RunClient(port, -1, args);
+			}
+
+			private static string RunClient(int port, int httpPort, params string[] args)
+			{
+				using (ExampleProgram client = new ExampleProgram("DemoClient", port, httpPort, "", args))
 					return client.Finish();
 			}
 		}
