@@ -136,9 +136,7 @@ namespace ZalroVia.Business.Tests
 					string url = "tcp://127.0.0.1:" + port + "/";
 					using (ExampleProgram manager = new ExampleProgram("DemoManager", port, ""))
 					{
-						Assert.Equal("Status: Running\nProduct: Demo, account sets: 001\nStatusChange: StopPending\nStatusChange: Stopped\n"
-							+ url + " listens: False\nStatusChange: StartPending\nStatusChange: Running\nStatus: Running\n"
-							+ url + " listens: True\n", manager.Finish());
+						Assert.Equal(ManagerOutput(url), manager.Finish());
 					}
 					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, "001", "demo", "demo-pw"));
 					server.Finish();
@@ -157,13 +155,19 @@ namespace ZalroVia.Business.Tests
 					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, http, "001", "demo", "demo-pw"));
 					using (ExampleProgram manager = new ExampleProgram("DemoManager", port, http, ""))
 					{
-						Assert.Equal("Status: Running\nProduct: Demo, account sets: 001\nStatusChange: StopPending\nStatusChange: Stopped\n"
-							+ url + " listens: False\nStatusChange: StartPending\nStatusChange: Running\nStatus: Running\n"
-							+ url + " listens: True\n", manager.Finish());
+						Assert.Equal(ManagerOutput(url), manager.Finish());
 					}
 					Assert.EndsWith("The account set's domain answers: Demo:001\n", RunClient(port, http, "001", "demo", "demo-pw"));
 					server.Finish();
 				}
+			}
+
+			/// <summary>What DemoManager prints when it stops and starts the server at url.</summary>
+			private static string ManagerOutput(string url)
+			{
+				return "Status: Running\nProduct: Demo, account sets: 001\nStatusChange: StopPending\nStatusChange: Stopped\n"
+					+ url + " listens: False\nStatusChange: StartPending\nStatusChange: Running\nStatus: Running\n"
+					+ url + " listens: True\n";
 			}
 
 			private static string RunClient(int port, params string[] args)
