@@ -11,14 +11,14 @@ namespace ZalroVia.Business.Security
     public class ZalroViaPrincipal : IPrincipal
     {
         /// <summary>
-        /// Roles and providers are static, so they are shared by all principals and threads; only
-        /// the identity belongs to the instance.
+        /// Providers are static, so they are shared by all principals and threads; the identity and
+        /// its roles belong to the instance.
         /// </summary>
         private IIdentity _Identity;
         private static IUserProvider _UserProvider;
         private static IRoleProvider _RoleProvider;
         private static IPermissionProvider _PermissionProvider;
-        private static string[] _Roles;
+        private string[] _Roles;
 
         public ZalroViaPrincipal(IIdentity identity)
         {
@@ -44,8 +44,8 @@ namespace ZalroVia.Business.Security
 
         bool IPrincipal.IsInRole(string role)
         {
-            // Checks the roles of the last successful login in the process, not those of this
-            // principal's identity; the match is exact and case-sensitive.
+            // Checks the roles this principal's identity had at login; the match is exact and
+            // case-sensitive.
             return _Roles != null && Array.IndexOf(_Roles, role) >= 0;
         }
 
@@ -127,12 +127,12 @@ namespace ZalroVia.Business.Security
         }
 
         /// <summary>
-        /// Clears only the identity; the shared role list and the thread principal stay as they
-        /// were.
+        /// Clears the identity and its roles; the thread principal stays as it was.
         /// </summary>
         public void Logout()
         {
             _Identity = null;
+            _Roles = null;
         }
 
         /// <summary>
@@ -148,17 +148,16 @@ namespace ZalroVia.Business.Security
                 {
                     SECRolesDataTable roles = RoleProvider.GetRolesForUser(usrName);
 
-                    // Replaces the shared role list for the whole process; a user with no roles
-                    // gets an empty array.
-                    _Roles = new string[roles.Count];
+                    // The new principal's roles; a user with no roles gets an empty array.
+                    string[] userRoles = new string[roles.Count];
                     for (int i = 0; i < roles.Count; i++)
                     {
-                        _Roles[i] = roles[i].Name;
+                        userRoles[i] = roles[i].Name;
                     }
 
                     IIdentity currentIdentity = new ZalroViaIdentity(usrName, true);
                     // Only the calling thread gets the new principal.
-                    Thread.CurrentPrincipal = new ZalroViaPrincipal(currentIdentity);
+                    Thread.CurrentPrincipal = new ZalroViaPrincipal(currentIdentity) { _Roles = userRoles };
 
                 }
             }
