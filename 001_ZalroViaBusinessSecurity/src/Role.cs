@@ -26,11 +26,10 @@ namespace ZalroVia.Business.Security
 		}
 		private DataView		_MyDataView;
         /// <summary>
-        /// Both are static, so the cached table and server are shared by every Role instance, and
-        /// the first instance's connection string wins.
+        /// The cached table and the server belong to the instance and its connection string.
         /// </summary>
-        private static SECRolesDataTable _MyData;
-		private static RoleServer _MyServer;
+        private SECRolesDataTable _MyData;
+		private RoleServer _MyServer;
 		string ConnString;
 		#region & 操作 Role: Add, Delete. &
     public bool Add(SECRolesRow row)
@@ -106,8 +105,7 @@ namespace ZalroVia.Business.Security
 		}
 
         /// <summary>
-        /// Loaded once and shared; later changes in the database are not seen until the process
-        /// restarts.
+        /// Loaded once for this instance; later changes in the database are not seen in it.
         /// </summary>
         public SECRolesDataTable MyData
 		{
@@ -123,11 +121,15 @@ namespace ZalroVia.Business.Security
 
 
 		/// <summary>
-		/// Only changed rows are sent; GetChanges gives null when nothing has changed.
+		/// Only changed rows are sent; GetChanges gives null when nothing has changed. Saved rows are
+		/// accepted, so they are not sent again.
 		/// </summary>
 		public bool Save()
 		{
-			return Save(this.MyData.GetChanges() as SECRolesDataTable);
+			bool saved = Save(this.MyData.GetChanges() as SECRolesDataTable);
+			if (saved)
+				this.MyData.AcceptChanges();
+			return saved;
 		}
 
         public bool Save(SECRolesDataTable roleTable)
