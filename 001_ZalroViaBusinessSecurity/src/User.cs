@@ -24,9 +24,9 @@ namespace ZalroVia.Business.Security
         #region Private Memeber Declarations
 
         /// <summary>
-        /// Member variable available to all instances for this type
+        /// Member variable available to this instance, loaded with its connection string
         /// </summary>
-        private static DSSecurity.SECUsersDataTable userData;
+        private DSSecurity.SECUsersDataTable userData;
         /// <summary>
         /// Member variable available to this instances
         /// </summary>
@@ -36,7 +36,7 @@ namespace ZalroVia.Business.Security
 
         #region class servers
 
-        private static UserServer _MyServer;
+        private UserServer _MyServer;
 
         #endregion
 
@@ -73,7 +73,7 @@ namespace ZalroVia.Business.Security
         {
             get
             {
-                // data for static userData
+                // data for userData
                 if (userData == null)
                 {
                     userData = this.GetUsers();
@@ -125,13 +125,14 @@ namespace ZalroVia.Business.Security
         }
 
         /// <summary>
-        /// 应用数据变化
+        /// 应用数据变化，保存后接受这些变化，不再重复提交
         /// </summary>
         /// <returns></returns>
         public void Save()
         {
             this.Save(this.MyData.GetChanges(DataRowState.Added | DataRowState.Deleted | DataRowState.Modified)
                     as DSSecurity.SECUsersDataTable);
+            this.MyData.AcceptChanges();
         }
 
         #endregion

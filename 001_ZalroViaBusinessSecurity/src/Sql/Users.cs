@@ -237,8 +237,9 @@ namespace ZalroVia.Business.Security.Sql
             }
             catch
             {
-                // 发生了异常，取消事务
+                // 发生了异常，取消事务，并将异常交给调用者
                 trans.Rollback();
+                throw;
             }
             finally
             {
