@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
@@ -70,6 +71,9 @@ namespace ZalroVia.Business.Tests
 			Assert.True(principal.Identity.IsAuthenticated);
 			Assert.True(principal.IsInRole("r1"));
 			Assert.False(principal.IsInRole("r2"));
+			ZalroViaPrincipal.Login("b", "b-pw", false);
+			Assert.False(Thread.CurrentPrincipal.IsInRole("r1"));
+			Assert.True(principal.IsInRole("r1"));
 
 			Assert.Equal("您输入的密码不正确！", Assert.Throws<SecurityException>(() => ZalroViaPrincipal.Login("a", "wrong", false)).Message);
 			Assert.Equal("登录名“nobody”不存在！", Assert.Throws<SecurityException>(() => ZalroViaPrincipal.Login("nobody", "x", false)).Message);
@@ -79,6 +83,7 @@ namespace ZalroVia.Business.Tests
 			((ZalroViaPrincipal)principal).Logout();
 			Assert.Equal("", principal.Identity.Name);
 			Assert.False(principal.Identity.IsAuthenticated);
+			Assert.False(principal.IsInRole("r1"));
 			ZalroViaPrincipal.Login("A", "a-pw", false);
 		}
 
@@ -100,6 +105,18 @@ namespace ZalroVia.Business.Tests
 			user.Save();
 			Assert.Equal("Changed", user.GetUser("a").FriendName);
 			Assert.Null(user.GetUser("b"));
+			DSSecurity.SECUsersRow added = (DSSecurity.SECUsersRow)user.MyData.NewRow();
+			added.UserId = Guid.NewGuid();
+			added.UserName = "d";
+			user.MyData.Rows.Add(added);
+			user.Save();
+			user.Save();
+			Assert.NotNull(user.GetUser("d"));
+			DSSecurity.SECUsersRow clash = (DSSecurity.SECUsersRow)user.MyData.NewRow();
+			clash.UserId = Guid.NewGuid();
+			clash.UserName = "a";
+			user.MyData.Rows.Add(clash);
+			Assert.Throws<SqlException>(() => user.Save());
 
 			Role role = AddRoles("r1");
 			Assert.True(role.AddUsersToRoles(new[] { "a", "c" }, new[] { "r1" }));
@@ -140,6 +157,16 @@ namespace ZalroVia.Business.Tests
 			Assert.True(role.Delete(1));
 			Assert.True(role.Delete("r2"));
 			Assert.Equal(0, role.GetData().Count);
+
+			DSSecurity.SECRolesRow added = (DSSecurity.SECRolesRow)role.MyData.NewRow();
+			added.ID = 4;
+			added.Name = "r4";
+			role.MyData.Rows.Add(added);
+			Assert.True(role.Save());
+			added.Description = "saved once";
+			Assert.True(role.Save());
+			Assert.Equal("saved once", role.GetRoleByName("r4").Description);
+			Assert.Throws<SqlException>(() => new Role("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Encrypt=false;Connect Timeout=1").GetData());
 		}
 
 		[Fact]
