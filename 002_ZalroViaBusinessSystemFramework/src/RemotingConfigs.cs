@@ -255,6 +255,7 @@ namespace ZalroVia.Business.SystemFramework
 		public ServerInfo New()
 		{
 			ServerInfo si = new ServerInfo();
+			si.ServerID = Guid.NewGuid();
 			this.BaseAdd(si);
 			return si;
 		}
