@@ -52,9 +52,11 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			get
 			{
-				if(string.IsNullOrEmpty(ConnectionStringName) && 
-					ConfigurationManager.ConnectionStrings.Count > 0)
-					return ConfigurationManager.ConnectionStrings[0].ConnectionString;
+				// 未指定连接字符串名时：取程序自身 .config 中的第一个连接字符串，不取继承来的
+				if(string.IsNullOrEmpty(ConnectionStringName))
+					foreach(ConnectionStringSettings entry in ConfigurationManager.ConnectionStrings)
+						if(entry.ElementInformation.IsPresent)
+							return entry.ConnectionString;
 				
 				ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[ConnectionStringName];
 				if(settings != null)
