@@ -74,8 +74,11 @@ namespace ZalroVia.Business.SystemFramework
                 {
                     obj = formatter.Deserialize(stream);
                 }
-                catch (Exception err)
+                catch (Exception)
                 {
+                    // the stored list stays as it is: the error goes to the caller, and the next call tries again
+                    _Instance = null;
+                    throw;
                 }
 
                 if (obj != null && obj is Logons)

@@ -21,7 +21,8 @@ namespace ZalroVia.Business.Tests
 				+ "<sectionGroup name=\"ZalroVia.BizApplication\" type=\"" + typeof(BizApplicationSectionGroup).AssemblyQualifiedName + "\">"
 				+ "<section name=\"BizApplications\" type=\"" + typeof(BizApplicationSection).AssemblyQualifiedName + "\" /></sectionGroup>"
 				+ "</configSections><ZalroVia.BizApplication><BizApplications><BizApplications><BizApplication Name=\"Other\" Title=\"Other\" />"
-				+ "</BizApplications></BizApplications></ZalroVia.BizApplication></configuration>");
+				+ "</BizApplications></BizApplications></ZalroVia.BizApplication>"
+				+ "<connectionStrings><add name=\"Main\" connectionString=\"Data Source=main\" /></connectionStrings></configuration>");
 			Assert.Equal("Shop Shop Single", Start(config, args =>
 			{
 				BizApplication app = BizApplication.Init(new ApplicationInfo { Name = "Shop", Title = "Shop" });
@@ -32,8 +33,8 @@ namespace ZalroVia.Business.Tests
 				server.TcpPort = 19001;
 				server.HttpPort = -1;
 				app.DefaultServer = server.ServerID;
-				app.Servers.New().ServerID = Guid.NewGuid();
-				app.Servers.New().ServerID = Guid.NewGuid();
+				app.Servers.New();
+				app.Servers.New();
 				app.Servers.Remove(app.Servers[2]);
 				app.AccountSetList.New().Code = "A01";
 				AccountSet branch = app.AccountSetList.New();
@@ -43,12 +44,12 @@ namespace ZalroVia.Business.Tests
 				BizApplication.Save();
 				return started;
 			}));
-			Assert.Equal("Client 2 19001 Branch Roles Other True True", Start(config, args =>
+			Assert.Equal("Client 2 19001 Branch Data Source=main Roles Other True True", Start(config, args =>
 			{
 				BizApplication app = BizApplication.Init(new ApplicationInfo { Name = "Shop" });
 				ServerList servers = app.Servers;
 				return AppProfile.AppType + " " + servers.Count + " " + servers[app.DefaultServer].TcpPort + " "
-					+ app.AccountSetList["A02"].Name + " " + app.Parameters["RoleProviderName"].Value + " "
+					+ app.AccountSetList["A02"].Name + " " + app.AccountSetList["A02"].ConnectionString + " " + app.Parameters["RoleProviderName"].Value + " "
 					+ BizApplicationSection.BizApplications["Other"].Name + " "
 					+ (servers.GetServerInfo("127.0.0.1", 19001, -1) == servers[app.DefaultServer]) + " "
 					+ (servers.GetServerInfo("127.0.0.1", 19002, -1) == null);
@@ -66,8 +67,8 @@ namespace ZalroVia.Business.Tests
 			Assert.Equal(stored, ConfigurationValue(config, "logon"));
 
 			File.WriteAllText(config, File.ReadAllText(config).Replace(stored, "bm90IGEgbG9nb24gbGlzdA=="));
-			Assert.Equal("admin", Start(config, args => Logons.Instance["admin"].Password));
-			Assert.Equal(stored, ConfigurationValue(config, "logon"));
+			Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Start(config, args => Logons.Instance["admin"].Password));
+			Assert.Equal("bm90IGEgbG9nb24gbGlzdA==", ConfigurationValue(config, "logon"));
 		}
 
 		[Fact]
