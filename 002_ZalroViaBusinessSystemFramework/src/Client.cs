@@ -160,6 +160,7 @@ namespace ZalroVia.Business.SystemFramework
 		
 		public bool Login(ClientInfo ci)
 		{
+			Logout();
 			clientInfo = ci;
 			
 			try
@@ -169,6 +170,7 @@ namespace ZalroVia.Business.SystemFramework
 				{
 					IsAuthenticated = true;
 					thKeep = new Thread(new ThreadStart(KeepConnect));
+					thKeep.IsBackground = true;
 					thKeep.Start();
 					return true;
 				}
@@ -183,7 +185,14 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			while (true)
 			{
-				Server.Instance.KeepConnect(clientInfo);
+				try
+				{
+					Server.Instance.KeepConnect(clientInfo);
+				}
+				catch (Exception)
+				{
+					// a failed keep-alive is tried again at the next one
+				}
 				Thread.Sleep(30000);
 			}
 		}
@@ -195,6 +204,7 @@ namespace ZalroVia.Business.SystemFramework
 				thKeep.Abort();
 				thKeep.Join();
 			}
+			IsAuthenticated = false;
 			return true;
 		}
 		
