@@ -61,6 +61,11 @@ namespace ZalroVia.Business.SystemFramework
 				}
 				catch(System.Exception)
 				{
+					// 帐套未能配置好：卸载它的域，下次调用时重新配置
+					System.AppDomain failed = set.MyAppDomain;
+					set.MyAppDomain = null;
+					if(failed != null)
+						System.AppDomain.Unload(failed);
 					return null;
 				}
 			}

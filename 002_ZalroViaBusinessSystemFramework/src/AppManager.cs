@@ -208,6 +208,7 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			try
 			{
+				System.AppDomain.CurrentDomain.DomainUnload -= new System.EventHandler(CurrentDomain_DomainUnload);
 				System.AppDomain.CurrentDomain.DomainUnload += new System.EventHandler(CurrentDomain_DomainUnload);
 				if(CurrAppDomain != null)
 				{

@@ -246,6 +246,7 @@ namespace ZalroVia.Business.SystemFramework
 					if(CanStop)
 					{
 						base.Stop();
+						base.WaitForStatus(ServiceControllerStatus.Stopped);
 					}
 					ChangeStatus(ServiceControllerStatus.StartPending);
 					if(args != null)
