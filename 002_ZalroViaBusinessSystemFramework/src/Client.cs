@@ -177,6 +177,7 @@ namespace ZalroVia.Business.SystemFramework
 			}
 			catch
 			{
+				throw;
 			}
 			return false;
 		}
