@@ -88,8 +88,8 @@ namespace ZalroVia.Business.SystemFramework
 			System.Runtime.Remoting.RemotingConfiguration.ApplicationName = "ZalroViaServer";
 			
 			RemotingConfiguration.RegisterWellKnownServiceType(typeof(AccountServer), ACCOUNTSERVER_URI, WellKnownObjectMode.Singleton);
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(SvcController), "ServiceController", WellKnownObjectMode.Singleton);
-			RemotingConfiguration.RegisterWellKnownServiceType(typeof(Server), "ZalroVia_Server", WellKnownObjectMode.Singleton);
+			RemotingConfiguration.RegisterWellKnownServiceType(typeof(SvcController), SvcController.URI, WellKnownObjectMode.Singleton);
+			RemotingConfiguration.RegisterWellKnownServiceType(typeof(Server), Server.URI, WellKnownObjectMode.Singleton);
 			RemotingConfiguration.RegisterActivatedServiceType(typeof(Client));
 			
 			try

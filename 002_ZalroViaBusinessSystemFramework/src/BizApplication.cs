@@ -26,8 +26,8 @@ namespace ZalroVia.Business.SystemFramework
 			Properties.Add(new System.Configuration.ConfigurationProperty("RunAs", typeof(RunAs), RunAs.Single));
 
 
-			Properties.Add(new System.Configuration.ConfigurationProperty("AccountSetList", typeof(AccountSets), null));
-			Properties.Add(new System.Configuration.ConfigurationProperty("Servers", typeof(ServerList), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty(AccountSets.CONFIG_NAME, typeof(AccountSets), null));
+			Properties.Add(new System.Configuration.ConfigurationProperty(ServerList.CONFIG_NAME, typeof(ServerList), null));
 			Properties.Add(new System.Configuration.ConfigurationProperty("RemotingClassList", typeof(RemotingClassCollection), null));
 			Properties.Add(new System.Configuration.ConfigurationProperty("IsService", typeof(bool), false));
 
@@ -217,11 +217,11 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			get
 			{
-				return base["Servers"] as ServerList;
+				return base[ServerList.CONFIG_NAME] as ServerList;
 			}
 			set
 			{
-				base["Servers"] = value;
+				base[ServerList.CONFIG_NAME] = value;
 			}
 		}
 		/// <summary>
@@ -231,7 +231,7 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			get
 			{
-				return base["AccountSetList"] as AccountSets;
+				return base[AccountSets.CONFIG_NAME] as AccountSets;
 			}
 		}
 		/// <summary>
