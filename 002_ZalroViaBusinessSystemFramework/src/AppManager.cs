@@ -75,8 +75,7 @@ namespace ZalroVia.Business.SystemFramework
 			if(AppProfile.Instance != null)
 			{
 				AppManagerProxy proxy = GetNewDomainProxy();	
-				AppProfile p = AppProfile.Instance;
-				proxy.ServerConfig(p);
+				proxy.ServerConfig(AppProfile.Instance);
 			}			
 		}
 

@@ -42,9 +42,8 @@ namespace ZalroVia.Business.SystemFramework
 				return null;
 			
 			AccountSet accSet = null;
-			RunAs currentRun = AppProfile.AppType;
 			
-			if (currentRun == RunAs.Client)
+			if (AppProfile.AppType == RunAs.Client)
 			{
 				accSet = AccServer.ConfigAccountSet(AppProfile.Product.Name, AccountSetCode);
 			}
@@ -63,15 +62,9 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			get
 			{
-				ServerInfo si;
-				AccountServer server;
-				RunAs currentRun = AppProfile.AppType;
-				
-				if (currentRun == RunAs.Client)
+				if (AppProfile.AppType == RunAs.Client)
 				{
-					si = AppProfile.ServerInfo;
-					server = (AccountServer) Activator.GetObject(typeof(AccountServer), si.URL + ACCOUNTSERVER_URI);
-					return server;
+					return (AccountServer) Activator.GetObject(typeof(AccountServer), AppProfile.ServerInfo.URL + ACCOUNTSERVER_URI);
 				}
 				
 				return new AccountServer();
@@ -102,13 +95,13 @@ namespace ZalroVia.Business.SystemFramework
 						{
 							RemotingConfiguration.RegisterWellKnownServiceType(Type.GetType(bizApp.Type), "Service/" + bizApp.Name, WellKnownObjectMode.Singleton);
 						}
-						catch (System.Exception e)
+						catch (System.Exception)
 						{
 						}
 					}
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 			}
 		}
@@ -190,7 +183,7 @@ namespace ZalroVia.Business.SystemFramework
 				{
 					RemotingConfiguration.RegisterWellKnownServiceType(Type.GetType(rc.ClassType), rc.ClassURI, WellKnownObjectMode.Singleton);
 				}
-				catch (System.ArgumentNullException e)
+				catch (System.ArgumentNullException)
 				{
 				}
 			}

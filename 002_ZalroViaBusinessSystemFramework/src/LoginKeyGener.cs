@@ -45,7 +45,7 @@ namespace ZalroVia.Business.SystemFramework
 				stream.Close();
 				return key;
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				return null;
 			}

@@ -19,12 +19,10 @@ namespace ZalroVia.Business.SystemFramework
 		{
 			get
 			{
-				RunAs runAs = AppProfile.AppType;
 				Server server;
-				if(runAs == RunAs.Client)
+				if(AppProfile.AppType == RunAs.Client)
 				{
-					ServerInfo serviceInf = AppProfile.ServerInfo;
-					server = (Server)System.Activator.GetObject(typeof(Server), serviceInf.URL + URI);
+					server = (Server)System.Activator.GetObject(typeof(Server), AppProfile.ServerInfo.URL + URI);
 				}
 				else
 				{

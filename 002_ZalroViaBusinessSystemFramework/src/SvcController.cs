@@ -136,7 +136,6 @@ namespace ZalroVia.Business.SystemFramework
 						try
 						{
 							System.UriBuilder ub = new UriBuilder(urls[i]);
-							ub.ToString();
 							ctrl = (SvcController)System.Activator.GetObject(typeof(SvcController)
 								,ub.ToString());
 							if(ctrl.IsValid)

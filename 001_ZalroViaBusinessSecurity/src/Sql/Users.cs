@@ -32,7 +32,7 @@ namespace ZalroVia.Business.Security.Sql
 
             // 返回第一个用户
             if (userTable.Count > 0)
-                return (DSSecurity.SECUsersRow)userTable[0];
+                return userTable[0];
 
             return null;
         }
@@ -50,7 +50,7 @@ namespace ZalroVia.Business.Security.Sql
 
             // 返回第一个用户
             if (userTable.Count > 0)
-                return (DSSecurity.SECUsersRow)userTable[0];
+                return userTable[0];
 
             return null;
         }
