@@ -136,34 +136,27 @@ namespace ZalroVia.Business.Security
         }
 
         /// <summary>
-        /// 使用登陆验证劳动力程序模式
+        /// 使用登陆验证提供程序模式
         /// </summary>
         public static void Login(string usrName, string usrPwd, bool isSecurity)
         {
-            try
+            // A failed check leaves the roles and thread principal unchanged; the built-in user
+            // provider raises a SecurityException for it.
+            if (UserProvider != null && UserProvider.ValidateUser(usrName, usrPwd, isSecurity))//验证是否为有效用户
             {
-                // A failed check leaves the roles and thread principal unchanged and raises no
-                // error.
-                if (UserProvider != null && UserProvider.ValidateUser(usrName, usrPwd, isSecurity))//验证是否为有效用户
+                SECRolesDataTable roles = RoleProvider.GetRolesForUser(usrName);
+
+                // The new principal's roles; a user with no roles gets an empty array.
+                string[] userRoles = new string[roles.Count];
+                for (int i = 0; i < roles.Count; i++)
                 {
-                    SECRolesDataTable roles = RoleProvider.GetRolesForUser(usrName);
-
-                    // The new principal's roles; a user with no roles gets an empty array.
-                    string[] userRoles = new string[roles.Count];
-                    for (int i = 0; i < roles.Count; i++)
-                    {
-                        userRoles[i] = roles[i].Name;
-                    }
-
-                    IIdentity currentIdentity = new ZalroViaIdentity(usrName, true);
-                    // Only the calling thread gets the new principal.
-                    Thread.CurrentPrincipal = new ZalroViaPrincipal(currentIdentity) { _Roles = userRoles };
-
+                    userRoles[i] = roles[i].Name;
                 }
-            }
-            catch (Exception)
-            {
-                throw;
+
+                IIdentity currentIdentity = new ZalroViaIdentity(usrName, true);
+                // Only the calling thread gets the new principal.
+                Thread.CurrentPrincipal = new ZalroViaPrincipal(currentIdentity) { _Roles = userRoles };
+
             }
         }
     }

@@ -163,21 +163,14 @@ namespace ZalroVia.Business.SystemFramework
 			Logout();
 			clientInfo = ci;
 			
-			try
+			ci.ID = Server.Instance.Login(ci);
+			if (ci.ID >= 0)
 			{
-				ci.ID = Server.Instance.Login(ci);
-				if (ci.ID >= 0)
-				{
-					IsAuthenticated = true;
-					thKeep = new Thread(new ThreadStart(KeepConnect));
-					thKeep.IsBackground = true;
-					thKeep.Start();
-					return true;
-				}
-			}
-			catch
-			{
-				throw;
+				IsAuthenticated = true;
+				thKeep = new Thread(new ThreadStart(KeepConnect));
+				thKeep.IsBackground = true;
+				thKeep.Start();
+				return true;
 			}
 			return false;
 		}
