@@ -260,7 +260,7 @@ namespace ZalroVia.Business.Security
         }
         #endregion
 
-        #region IUserProvider 成员
+        #region ProviderBase 成员
 
         public override string Description
         {

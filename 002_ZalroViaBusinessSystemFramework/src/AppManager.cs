@@ -21,7 +21,7 @@ namespace ZalroVia.Business.SystemFramework
 	
 	public class AppManager:MarshalByRefObject
 	{
-				#region "Private Method"
+				#region "事件"
 		/// <summary>
 		/// 退出
 		/// </summary>

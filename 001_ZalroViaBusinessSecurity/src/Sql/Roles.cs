@@ -16,7 +16,7 @@ namespace ZalroVia.Business.Security.Sql
 
 		public Roles(string dbConnectionString)
 		{
-			// The connection is created closed; only Update opens it and closes it again in its
+			// The connection is created closed; each call opens it and closes it again, Update in its
 			// finally block.
 			sqlConn = new SqlConnection(dbConnectionString);
 		}
